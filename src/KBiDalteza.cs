@@ -53,10 +53,12 @@ namespace KBiDaltezaBD
         /// Rebuilds the channel from the last Set_Appserver values and replays the last login
         /// payload, because the service contract requires a session and a new channel starts
         /// without one. A return of 1 from ProgramLogin is treated as a failed login. ProgramLogin
-        /// returns 0 on communication or timeout errors, so those do not throw here.
+        /// returns 0 on communication or timeout errors, so those do not throw here. The old
+        /// channel is aborted first, so that its resources are released.
         /// </summary>
         private void InicializaServer()
         {
+            ((IClientChannel)com).Abort();
             Set_Appserver(g_valueA, g_valueB);
             if ((this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1))
             {
@@ -65,8 +67,9 @@ namespace KBiDaltezaBD
         }
 
         /// <summary>
-        /// Replays the call once after a reconnect on CommunicationException or TimeoutException. A
-        /// second failure in the replay is not caught here and reaches the COM caller unwrapped.
+        /// Replays the call once after a reconnect on CommunicationException. A second failure in
+        /// the replay is not caught here and reaches the COM caller unwrapped. A TimeoutException
+        /// reconnects without a replay, because the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -88,11 +91,10 @@ namespace KBiDaltezaBD
                 object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return res ?? DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return res ?? DBNull.Value;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -544,12 +546,9 @@ namespace KBiDaltezaBD
             }
             catch (TimeoutException ex)
             {
+                // Not replayed: the server may already have run the statement.
                 InicializaServer();
-                object[] pArrayDataIn = (object[])pDataIN;
-                object[] arrPDataOut;
-                int res = com.EjecutarSQL(pArrayDataIn, out arrPDataOut, out pStError);
-                pDataOUT = arrPDataOut;
-                return res;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using KBiDaltezaBD;
 using Xunit;
 
@@ -28,6 +30,7 @@ public class KBiDaltezaTests : IDisposable
 
     public void Dispose()
     {
+        AppServer.Host.Delay = 0;
         AppServer.Host.Stop();
     }
 
@@ -122,8 +125,25 @@ public class KBiDaltezaTests : IDisposable
         object parameters = DBNull.Value;
         Assert.Equal(new object[0], appServer.AS_GetRecords("Lost", -1, out count, 0, "", ref parameters, ref ownerData));
         Assert.Equal(2, Received("ProgramLogin { \"ana\", \"secret\" }"));
-        Restart();
-        Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+    }
+
+    [Fact]
+    public void TimedOutWritesAreNotSentAgain()
+    {
+        LoggedIn(server);
+        FieldInfo channel = typeof(KBiDalteza).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+        AppServer.Host.Delay = 1000;
+        ((IContextChannel)channel.GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+        Assert.Equal("System.TimeoutException" + Inactivity,
+            Assert.Throws<COMException>(() => appServer.AS_ApplyUpdates("Timed", new object[] { "row" }, 0, out count, ref ownerData)).Message);
+        ((IContextChannel)channel.GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+        Assert.Equal("System.TimeoutException  " + Inactivity,
+            Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "INSERT" }, out dataOut, out error)).Message);
+        AppServer.Host.Delay = 0;
+        object parameters = DBNull.Value;
+        Assert.Equal(new object[] { "row" }, appServer.AS_GetRecords("Timed", -1, out count, 0, "", ref parameters, ref ownerData));
+        Assert.Equal(1, Received("AS_ApplyUpdates \"Timed\" { \"row\" } 0 null"));
+        Assert.Equal(1, Received("EjecutarSQL { \"INSERT\" }"));
         Assert.Equal(3, Received("ProgramLogin { \"ana\", \"secret\" }"));
     }
 

@@ -14,6 +14,8 @@ namespace AppServer
     public static class Host
     {
         public static readonly List<string> Calls = new List<string>();
+        // Milliseconds each call waits after it is logged, so that a client can time out on it.
+        public static int Delay;
         private static ServiceHost host;
 
         public static void Start(int port)
@@ -61,6 +63,7 @@ namespace AppServer
             Console.WriteLine(line);
             lock (Host.Calls)
                 Host.Calls.Add(line);
+            Thread.Sleep(Host.Delay);
             if (user == null && operation != "ProgramLogin")
                 throw new FaultException("No user has logged in to this session");
         }
