@@ -14,7 +14,7 @@ namespace KBiDaltezaBD
     [ComVisible(true)]
     public interface IKBiDalteza
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
 
@@ -47,8 +47,8 @@ namespace KBiDaltezaBD
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KBiDalteza()
         {   }
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver values and replays the last login
         /// payload, because the service contract requires a session and a new channel starts
@@ -59,7 +59,7 @@ namespace KBiDaltezaBD
         private void InicializaServer()
         {
             ((IClientChannel)com).Abort();
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if ((this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1))
             {
                 throw new COMException(g_Txterror);
@@ -561,11 +561,11 @@ namespace KBiDaltezaBD
         /// Both values are kept so that InicializaServer can rebuild the channel later. This must
         /// be called before any other member, because com stays null until then.
         /// </summary>
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String host, String port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            this.com = new ServiceWrapper<IKBiDaltezaWCF>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            this.com = new ServiceWrapper<IKBiDaltezaWCF>(host, port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {

@@ -7,15 +7,15 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel to the service of contract T on host valueA and port valueB, at
-    /// net.tcp://valueA:valueB/ followed by the contract's name.
+    /// Opens a session channel to the service of contract T on the given host and port, at
+    /// net.tcp://host:port/ followed by the contract's name.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                "net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+                "net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
             KnownTypesBehavior.AddTo(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
